@@ -31,7 +31,7 @@ internal sealed class GlobalHotkeyManager : NativeWindow, IDisposable
         {
             // The handle is created lazily, so the hotkey messages arrive on the thread that first
             // calls Register.
-            CreateHandle(new CreateParams());
+            CreateHandle(new CreateParams { Caption = string.Empty });
         }
 
         if (!NativeMethods.RegisterHotKey(Handle, ShowHistoryHotKeyId, _modifiers, _virtualKey))
