@@ -279,6 +279,14 @@ public partial class Form1 : Form
 
     private void menuAbout_Click(object? sender, EventArgs e)
     {
+        // Mono's shell execute no longer hands a URL to the desktop, so on Linux the page is
+        // opened through xdg-open.
+        if (Environment.OSVersion.Platform == PlatformID.Unix)
+        {
+            System.Diagnostics.Process.Start("xdg-open", "https://vendor.example/Tools/CopyPaste");
+            return;
+        }
+
         System.Diagnostics.Process.Start("https://vendor.example/Tools/CopyPaste");
     }
 
