@@ -6,6 +6,8 @@
  * from XFixes, the foreground window is the X input focus and SendInput is XTest.
  * WM_HOTKEY and WM_CLIPBOARDUPDATE reach Mono's windows as the ClientMessage that Mono's
  * X11 driver reads as a posted message (_SWF_PostMessageAtom: hwnd, msg, wParam, lParam).
+ * It has a Display connection of its own, read by its own thread; every Xlib call on it is
+ * made under one mutex (Mono has called XInitThreads before it opened its own display).
  */
 #include <X11/Xlib.h>
 #include <X11/keysym.h>
@@ -177,7 +179,6 @@ static void *event_loop(void *unused)
 
 static void start(void)
 {
-    XInitThreads();
     display = XOpenDisplay(NULL);
     if (display == NULL)
         return;
