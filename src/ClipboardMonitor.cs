@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 
 namespace SaaS.OfficialWebSite.CopyPaste;
@@ -82,6 +83,13 @@ internal sealed class ClipboardMonitor : NativeWindow, IDisposable
         catch (ExternalException)
         {
             // The clipboard is held by another program right now; this change is skipped.
+            return null;
+        }
+        catch (SerializationException)
+        {
+            // Mono, once the program has written the clipboard itself, takes text offered by an
+            // owner that answers every format (such as xclip) for its own serialized data and
+            // fails to read it; this change is skipped too.
             return null;
         }
     }
