@@ -90,13 +90,36 @@ internal static class Ui
     }
 
     /// <summary>
+    /// Runs body on a thread of its own with Form1 started on fresh data (after prepare, if
+    /// given), and leaves through 退出 afterwards.
+    /// </summary>
+    public static void WithForm1(Action<Form1> body, Action? prepare = null) => Run(() =>
+    {
+        ResetData();
+        prepare?.Invoke();
+        var form = StartForm1();
+        try
+        {
+            body(form);
+        }
+        finally
+        {
+            Exit(form);
+        }
+    });
+
+    /// <summary>
     /// Leaves through the tray menu's 退出. Mono's Application.Exit closes the forms without
     /// OnFormClosed, and the process end then frees the hotkey and the monitor; the test
     /// process goes on, so they are freed here.
     /// </summary>
     public static void Exit(Form1 form)
     {
-        Field<ToolStripMenuItem>(form, "menuExit").PerformClick();
+        if (!form.IsDisposed)
+        {
+            Field<ToolStripMenuItem>(form, "menuExit").PerformClick();
+        }
+
         Field<GlobalHotkeyManager>(form, "_hotkeyManager").Unregister();
         Field<ClipboardMonitor>(form, "_clipboardMonitor").Uninstall();
     }
