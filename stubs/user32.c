@@ -228,7 +228,7 @@ BOOL RegisterHotKey(void *hwnd, int id, unsigned int modifiers, unsigned int vk)
     pthread_mutex_lock(&lock);
     KeyCode keycode = keysym == NoSymbol ? 0 : XKeysymToKeycode(display, keysym);
     unsigned int x_modifiers = to_x_modifiers(modifiers);
-    int taken = 0;
+    int taken = 0, registered = 0;
     for (int i = 0; i < hotkey_count; i++)
         if (hotkeys[i].keycode == keycode && hotkeys[i].x_modifiers == x_modifiers)
             taken = 1;
@@ -243,22 +243,16 @@ BOOL RegisterHotKey(void *hwnd, int id, unsigned int modifiers, unsigned int vk)
         XSetErrorHandler(mono_error_handler);
         if (grab_refused) {
             ungrab(keycode, x_modifiers);
-            taken = 1;
         } else {
             hotkeys[hotkey_count++] = (struct hotkey){ (Window)hwnd, id, modifiers, vk, keycode, x_modifiers };
+            registered = 1;
         }
     }
     pthread_mutex_unlock(&lock);
 
-    if (keycode == 0) {
-        errno = ERROR_INVALID_PARAMETER;
-        return 0;
-    }
-    if (taken) {
-        errno = ERROR_HOTKEY_ALREADY_REGISTERED;
-        return 0;
-    }
-    return 1;
+    if (!registered)
+        errno = keycode == 0 ? ERROR_INVALID_PARAMETER : ERROR_HOTKEY_ALREADY_REGISTERED;
+    return registered;
 }
 
 BOOL UnregisterHotKey(void *hwnd, int id)
