@@ -15,7 +15,7 @@ namespace SaaS.OfficialWebSite.CopyPaste
             if (keyData.HasFlag(Keys.Control)) modifiers |= NativeMethods.MOD_CONTROL;
             if (keyData.HasFlag(Keys.Alt)) modifiers |= NativeMethods.MOD_ALT;
             if (keyData.HasFlag(Keys.Shift)) modifiers |= NativeMethods.MOD_SHIFT;
-            if (keyData.HasFlag(Keys.LWin) || keyData.HasFlag(Keys.RWin)) modifiers |= NativeMethods.MOD_WIN;
+            if ((keyData & Keys.KeyCode) == Keys.LWin || (keyData & Keys.KeyCode) == Keys.RWin) modifiers |= NativeMethods.MOD_WIN;
 
             // The low 16 bits of Keys are the key code; the modifier flags sit above them.
             virtualKey = (uint)keyData & 0xFFFF;
@@ -38,8 +38,8 @@ namespace SaaS.OfficialWebSite.CopyPaste
             var hasModifier = keyData.HasFlag(Keys.Control) ||
                               keyData.HasFlag(Keys.Alt) ||
                               keyData.HasFlag(Keys.Shift) ||
-                              keyData.HasFlag(Keys.LWin) ||
-                              keyData.HasFlag(Keys.RWin);
+                              key == Keys.LWin ||
+                              key == Keys.RWin;
             if (!hasModifier)
             {
                 error = "请至少按下一个修饰键（Ctrl / Alt / Shift / Win）。";

@@ -50,6 +50,8 @@ public class SettingsAndHotkeyTests
         Assert.Equal("请包含主键（如数字、字母）。", noMainKey);
         Assert.False(HotkeyHelper.IsValidHotkey(Keys.D5, out var noModifier));
         Assert.Equal("请至少按下一个修饰键（Ctrl / Alt / Shift / Win）。", noModifier);
+        // F13's key code holds the bits of the Win key code, yet it is no modifier.
+        Assert.False(HotkeyHelper.IsValidHotkey(Keys.F13, out _));
         Assert.True(HotkeyHelper.IsValidHotkey(Keys.Shift | Keys.A, out _));
     }
 
@@ -63,5 +65,6 @@ public class SettingsAndHotkeyTests
         Assert.Equal("Ctrl+Alt+Shift+-", HotkeyHelper.FormatHotkey(modifiers, vk));
         Assert.Equal(NativeMethods.MOD_NOREPEAT, HotkeyHelper.FromKeyEvent(Keys.NumPad3, out vk));
         Assert.Equal("Win+Num3", HotkeyHelper.FormatHotkey(NativeMethods.MOD_WIN, vk));
+        Assert.Equal("Ctrl+F12", HotkeyHelper.FormatHotkey(HotkeyHelper.FromKeyEvent(Keys.Control | Keys.F12, out vk), vk));
     }
 }
