@@ -287,7 +287,7 @@ public partial class Form1 : Form
             return;
         }
 
-        System.Diagnostics.Process.Start("https://vendor.example/Tools/CopyPaste");
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://vendor.example/Tools/CopyPaste") { UseShellExecute = true });
     }
 
     private void menuExit_Click(object? sender, EventArgs e)
