@@ -140,11 +140,17 @@ namespace SaaS.OfficialWebSite.CopyPaste
 
             if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
             {
-                e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(233, 236, 239)), e.Bounds);
+                using (var selected = new SolidBrush(Color.FromArgb(233, 236, 239)))
+                {
+                    e.Graphics.FillRectangle(selected, e.Bounds);
+                }
             }
             else
             {
-                e.Graphics.FillRectangle(new SolidBrush(Color.White), e.Bounds);
+                using (var background = new SolidBrush(Color.White))
+                {
+                    e.Graphics.FillRectangle(background, e.Bounds);
+                }
             }
 
             var textColor = (e.State & DrawItemState.Selected) == DrawItemState.Selected

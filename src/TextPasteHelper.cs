@@ -35,7 +35,8 @@ namespace SaaS.OfficialWebSite.CopyPaste
             catch
             {
                 // If the clipboard cannot be written there is nothing to paste, so the restore
-                // step is skipped too.
+                // step is skipped too, and no change of ours is left to suppress.
+                ClipboardMonitor.SuppressNextChange = false;
                 return;
             }
 
@@ -60,7 +61,10 @@ namespace SaaS.OfficialWebSite.CopyPaste
                     else
                         Clipboard.Clear();
                 }
-                catch { }
+                catch
+                {
+                    ClipboardMonitor.SuppressNextChange = false;
+                }
             }
         }
 
