@@ -98,7 +98,7 @@ namespace SaaS.OfficialWebSite.CopyPaste
                 ItemHeight = 28
             };
             _listBox.DrawMode = DrawMode.OwnerDrawFixed;
-            _listBox.DrawItem += new System.Windows.Forms.DrawItemEventHandler(ListBox_DrawItem);
+            _listBox.DrawItem += ListBox_DrawItem;
             _listBox.DisplayMember = "DisplayText";
             _listBox.DoubleClick += OnInsertSelected;
             _listBox.KeyDown += ListBox_KeyDown;
@@ -210,7 +210,6 @@ namespace SaaS.OfficialWebSite.CopyPaste
                 _listBox.Items.Add(item);
             _listBox.EndUpdate();
 
-            var totalCount = _history.Count;
             if (_listBox.Items.Count > 0)
                 _listBox.SelectedIndex = 0;
         }
