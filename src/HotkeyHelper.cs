@@ -18,7 +18,7 @@ namespace SaaS.OfficialWebSite.CopyPaste
             if ((keyData & Keys.KeyCode) == Keys.LWin || (keyData & Keys.KeyCode) == Keys.RWin) modifiers |= NativeMethods.MOD_WIN;
 
             // The low 16 bits of Keys are the key code; the modifier flags sit above them.
-            virtualKey = (uint)keyData & 0xFFFF;
+            virtualKey = (uint)(keyData & Keys.KeyCode);
             return modifiers;
         }
 
