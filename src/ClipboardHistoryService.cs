@@ -14,7 +14,7 @@ namespace SaaS.OfficialWebSite.CopyPaste;
 internal sealed class ClipboardHistoryService
 {
     private const int MaxTextBytes = 1024 * 1024;
-    private const int PersistedDays = 3;
+    public const int PersistedDays = 3;
 
     private static readonly string HistoryDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "History");
 

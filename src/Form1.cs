@@ -102,8 +102,7 @@ public partial class Form1 : Form
 
     private void UpdateCountLabel()
     {
-        // The 3 is a fixed constant in the text and does not come from the history service.
-        lblCount.Text = $"历史条数：{_history.Count}（已加载最近{3}天 txt）";
+        lblCount.Text = $"历史条数：{_history.Count}（已加载最近{ClipboardHistoryService.PersistedDays}天 txt）";
     }
 
     private void btnSetHotkey_Click(object? sender, EventArgs e)
