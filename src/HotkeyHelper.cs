@@ -15,10 +15,12 @@ namespace SaaS.OfficialWebSite.CopyPaste
             if (keyData.HasFlag(Keys.Control)) modifiers |= NativeMethods.MOD_CONTROL;
             if (keyData.HasFlag(Keys.Alt)) modifiers |= NativeMethods.MOD_ALT;
             if (keyData.HasFlag(Keys.Shift)) modifiers |= NativeMethods.MOD_SHIFT;
-            if ((keyData & Keys.KeyCode) == Keys.LWin || (keyData & Keys.KeyCode) == Keys.RWin) modifiers |= NativeMethods.MOD_WIN;
 
             // The low 16 bits of Keys are the key code; the modifier flags sit above them.
-            virtualKey = (uint)(keyData & Keys.KeyCode);
+            var key = keyData & Keys.KeyCode;
+            if (key == Keys.LWin || key == Keys.RWin) modifiers |= NativeMethods.MOD_WIN;
+
+            virtualKey = (uint)key;
             return modifiers;
         }
 
@@ -37,9 +39,7 @@ namespace SaaS.OfficialWebSite.CopyPaste
             // A valid combination needs a main key plus at least one modifier.
             var hasModifier = keyData.HasFlag(Keys.Control) ||
                               keyData.HasFlag(Keys.Alt) ||
-                              keyData.HasFlag(Keys.Shift) ||
-                              key == Keys.LWin ||
-                              key == Keys.RWin;
+                              keyData.HasFlag(Keys.Shift);
             if (!hasModifier)
             {
                 error = "请至少按下一个修饰键（Ctrl / Alt / Shift / Win）。";
